@@ -1,0 +1,31 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing.Drawing2D;
+
+namespace PreviewControls
+{
+	/// <summary>
+	/// Carries whether a selection is active after the change.
+	/// </summary>
+	public class SelectionEventArgs : EventArgs
+	{
+		private bool haveSelection;
+		public bool HaveSelection
+		{
+			get
+			{
+				return haveSelection;
+			}
+		}
+
+		public SelectionEventArgs(bool haveSelection)
+		{
+			this.haveSelection = haveSelection;
+		}
+	}
+
+	/// <summary>
+	/// Handler type for ImageEditorBox.SelectionChanged.
+	/// </summary>
+	public delegate void SelectionEventHandler(object sender, SelectionEventArgs e);
+}
