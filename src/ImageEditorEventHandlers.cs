@@ -10,7 +10,7 @@ namespace PreviewControls
 	public class SelectionEventArgs : EventArgs
 	{
 		private bool haveSelection;
-		public bool HaveSelection
+		public bool Value
 		{
 			get
 			{
