@@ -104,6 +104,10 @@ namespace PreviewControls
             set
             {
                 image = value;
+                if (image != null)
+                {
+                    SetDisplayArea(false);
+                }
                 this.Invalidate();
             }
         }
@@ -144,6 +148,7 @@ namespace PreviewControls
             {
                 e.Graphics.DrawImage(image, imageBounds);
             }
+            e.Graphics.DrawRectangle(selectionPen, selectionRect);
         }
 
         /// <summary>

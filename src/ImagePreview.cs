@@ -138,7 +138,7 @@ namespace PreviewControls
                     hashcode = this.thumbnail.GetHashCode();
                     // The name joins the current time as a file time with the thumbnail's hash
                     // code, and an existing file of that name is kept rather than overwritten.
-                    this.filename = this.dirTmp + "\\" + now.ToFileTime() + "-" + hashcode + ".bmp";
+                    this.filename = Path.Combine(this.dirTmp, now.ToFileTime() + "-" + hashcode + ".bmp");
 
 				    if(!File.Exists(this.filename)) {
 					    value.Save(this.filename, ImageFormat.MemoryBmp);

@@ -282,7 +282,7 @@ namespace PreviewControls
         private void document_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
             Graphics g = e.Graphics;
-            g.DrawString("Prova stringa", this.Font, Brushes.Magenta, new System.Drawing.Point(0, 0));
+            g.DrawImage(ieBox.Image, e.MarginBounds.Location);
         }
 
 

@@ -15,7 +15,7 @@ namespace PreviewControls
 			MaximizeBox = false;
 			MinimizeBox = false;
 			ShowInTaskbar = false;
-				
+			Owner = owner;
 		}
 	}
 }
