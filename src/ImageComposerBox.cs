@@ -164,7 +164,7 @@ namespace PreviewControls
 
             bool needUpdateMinSize = false;
 
-            if (this.sheet.Width > size.Width || this.sheet.Height > size.Width)
+            if (this.sheet.Width > size.Width || this.sheet.Height > size.Height)
             {
                 Size controlSize = this.ClientSize;
                 int widthNeed = size.Width + borderSize.Width * 2;

@@ -318,7 +318,7 @@ namespace PreviewControls
 
 			// Shrinking leaves the client no smaller than it was, so the scroll area only grows
 			// here; the else branch sets it exactly to the new size.
-			if (sheet.Width > size.Width || sheet.Height > size.Width)
+			if (sheet.Width > size.Width || sheet.Height > size.Height)
 			{
 				Size updatedSize = ClientSize;
 
