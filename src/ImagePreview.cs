@@ -171,21 +171,23 @@ namespace PreviewControls
 		}
 
 		public void SetSelected(bool value, bool removeOthers) {
-			// Nothing happens when the state is unchanged, so no event fires and the list never
-			// gets the same tile twice.
+			// Selecting with removeOthers deselects every other tile, also when this one was
+			// selected already; each call removes its tile from selectedList.
+			if(value && removeOthers)
+			{
+				foreach(ImagePreview other in this.selectedList.ToArray())
+					if(other != this)
+						other.SetSelected(false, false);
+			}
+
+			// Otherwise nothing happens when the state is unchanged, so no event fires and the list
+			// never gets the same tile twice.
 			if(this.selected != value)
 			{
 				this.selected = value;
 
 				if(value)
 				{
-					if(removeOthers)
-					{
-						// Each call removes its tile from selectedList, so the count falls to
-						// zero. This tile is not in the list yet because it was unselected before.
-						while(this.selectedList.Count > 0)
-							this.selectedList[0].SetSelected(false, false);
-					}
 					this.selectedList.Add(this);
 				}
 				else
@@ -348,7 +350,8 @@ namespace PreviewControls
 		protected override void OnGotFocus(EventArgs e)
 		{
 			base.OnGotFocus(e);
-			if(this.focusByClick)
+			// A press gives the focus before OnMouseDown runs under Mono: a held button means a click.
+			if(this.focusByClick || Control.MouseButtons != MouseButtons.None)
 				this.focusByClick = false;
 			else // deselect others: focus was set by tab/arrow key
 			{

@@ -65,20 +65,26 @@ public class ImagePreviewTests
             Assert.Equal(new[] { list[1] }, selected);
             Assert.Equal(3, changes);
 
+            // Each Ctrl+click lands on a tile without the focus, which the press gives it first.
             Ui.Ctrl(true);
             try
             {
                 Ui.Click(list[2], 5, 5);
                 Assert.Equal(new[] { list[1], list[2] }, selected);
+                Ui.Click(list[0], 5, 5);
                 Ui.Click(list[1], 5, 5);
-                Assert.Equal(new[] { list[2] }, selected);
+                Assert.Equal(new[] { list[2], list[0] }, selected);
                 Assert.False(list[1].Selected);
             }
             finally
             {
                 Ui.Ctrl(false);
             }
-            Assert.Equal(5, changes);
+            Assert.Equal(6, changes);
+
+            Ui.Click(list[2], 5, 5);
+            Assert.Equal(new[] { list[2] }, selected);
+            Assert.Equal(7, changes);
 
             form.SelectNextControl(list[1], false, true, true, true);   // Shift+Tab
             Ui.Pump(50);

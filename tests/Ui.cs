@@ -10,14 +10,20 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Drives the controls as the window system does: mouse events go to the controls' own handlers.
+/// Drives the controls as the window system does: Mono's X11 driver records the button state,
+/// then the control's WndProc gets the message, so a press gives the focus and sets Capture
+/// before OnMouseDown runs, and a release frees Capture after OnMouseUp.
 /// </summary>
 static class Ui
 {
     public static void Mouse(Control control, string what, int x, int y)
     {
-        typeof(Control).GetMethod("OnMouse" + what, BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        if (what != "Move")
+            typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("MouseState", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, what == "Down" ? MouseButtons.Left : MouseButtons.None);
+        int msg = what == "Down" ? 0x201 : what == "Up" ? 0x202 : 0x200;   // WM_LBUTTONDOWN, WM_LBUTTONUP, WM_MOUSEMOVE
+        Message m = Message.Create(control.Handle, msg, (IntPtr)(what == "Up" ? 0 : 1), (IntPtr)((y << 16) | (x & 0xffff)));
+        typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { m });
     }
 
     public static void Drag(Control control, int x0, int y0, int x1, int y1)
@@ -31,6 +37,14 @@ static class Ui
     public static void Click(Control control, int x, int y)
     {
         Drag(control, x, y, x, y);
+    }
+
+    /// <summary>
+    /// Clicks the middle of a toolbar item, so the ToolStrip raises ItemClicked for it.
+    /// </summary>
+    public static void Click(ToolStripItem item)
+    {
+        Click(item.Owner, item.Bounds.X + item.Bounds.Width / 2, item.Bounds.Y + item.Bounds.Height / 2);
     }
 
     /// <summary>
