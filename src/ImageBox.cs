@@ -54,8 +54,8 @@ namespace PreviewControls
             set
             {
                 // Without an image there is nothing to scale, so the value is dropped rather than
-                // stored.
-                if (image == null || zoomPercent == value)
+                // stored. The same value is laid out again, since a fit may have drawn it smaller.
+                if (image == null)
                 {
                     return;
                 }
@@ -148,7 +148,8 @@ namespace PreviewControls
             {
                 e.Graphics.DrawImage(image, imageBounds);
             }
-            e.Graphics.DrawRectangle(selectionPen, selectionRect);
+            // Width and Height minus 1 keep the outline on the rectangle's own pixels.
+            e.Graphics.DrawRectangle(selectionPen, selectionRect.X, selectionRect.Y, selectionRect.Width - 1, selectionRect.Height - 1);
         }
 
         /// <summary>
@@ -222,6 +223,12 @@ namespace PreviewControls
                 this.Capture = true;
                 this.Invalidate();
             }
+            else
+            {
+                // The framework captured the mouse on the press; a press off the image selects
+                // nothing.
+                this.Capture = false;
+            }
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -238,14 +245,17 @@ namespace PreviewControls
                 selectionRect.Width = Math.Abs(selectionSize.Width);
                 selectionRect.Height = Math.Abs(selectionSize.Height);
                 
-                // The selection is clamped to the drawn image on each side.
+                // The selection is clamped to the drawn image on each side; moving the left or top
+                // edge shortens it by as much, so it still ends at the start point.
                 if (selectionRect.X < imageBounds.X)
                 {
+                    selectionRect.Width -= (int)imageBounds.X - selectionRect.X;
                     selectionRect.X = (int)imageBounds.X;
                 }
 
                 if (selectionRect.Y < imageBounds.Y)
                 {
+                    selectionRect.Height -= (int)imageBounds.Y - selectionRect.Y;
                     selectionRect.Y = (int)imageBounds.Y;
                 }
 

@@ -43,6 +43,11 @@ public class ImageBoxTests
         using (Form form = new Form())
         {
             ImageBox box = Open(form);
+            box.Image = Ui.Image(400, 200, Color.Navy);
+            box.Zoom = 100;                                   // the fit drew it at half size
+            Assert.Equal(new Size(400, 200), box.ClientSize);
+            Assert.Equal(new Size(400, 200), box.DisplayAreaSize);
+
             box.Image = Ui.Image(100, 50, Color.Navy);
             box.Zoom = 1000;
             Assert.Equal(box.MaxZoom, box.Zoom);
@@ -61,27 +66,34 @@ public class ImageBoxTests
         }
     }
 
+    // The bounds of the pixels that the dashed selection outline paints; Empty when there are none.
+    static Rectangle Dashes(ImageBox box)
+    {
+        Bitmap shown = Ui.Render(box);
+        Rectangle bounds = Rectangle.Empty;
+        for (int x = 0; x < shown.Width; x++)
+            for (int y = 0; y < shown.Height; y++)
+                if (shown.GetPixel(x, y).ToArgb() == Color.LightGray.ToArgb())
+                    bounds = bounds.IsEmpty ? new Rectangle(x, y, 1, 1) : Rectangle.Union(bounds, new Rectangle(x, y, 1, 1));
+        return bounds;
+    }
+
     [Fact]
     public void DragPaintsADashedRectangleClampedToTheImage()
     {
         using (Form form = new Form())
         {
             ImageBox box = Open(form);
-            box.Image = Ui.Image(400, 200, Color.Navy);
-            Ui.Drag(box, 20, 60, 300, 300);
-            Bitmap shown = Ui.Render(box);
-            int inside = 0;
-            for (int x = 0; x < shown.Width; x++)
-                for (int y = 0; y < shown.Height; y++)
-                    if (shown.GetPixel(x, y).ToArgb() == Color.LightGray.ToArgb())
-                    {
-                        Assert.InRange(x, 20, 200);
-                        Assert.InRange(y, 60, 150);
-                        inside++;
-                    }
-            Assert.True(inside > 200, inside + " dashed pixels");
-            Ui.At(shown, 20, 60, Color.LightGray);
-            Ui.At(shown, 21, 61, Color.Navy);
+            box.Image = Ui.Image(50, 100, Color.Navy);       // drawn over (75, 50)-(124, 149)
+            Ui.Drag(box, 10, 10, 100, 100);                   // a press in the margin selects nothing
+            Assert.Equal(Rectangle.Empty, Dashes(box));
+
+            Ui.Drag(box, 110, 100, 20, 120);                  // leftwards past the left edge
+            Assert.Equal(Rectangle.FromLTRB(75, 100, 110, 121), Dashes(box));
+
+            Ui.Drag(box, 80, 60, 300, 300);                   // past the right and bottom edges
+            Assert.Equal(Rectangle.FromLTRB(80, 60, 125, 150), Dashes(box));
+            Ui.At(Ui.Render(box), 81, 61, Color.Navy);
         }
     }
 }
