@@ -517,6 +517,8 @@ namespace PreviewControls
         /// </summary>
         public void Paste(Image img)
         {
+            if (img == null) return;
+
             ImageDataContainer iData = new ImageDataContainer(img, sheet.Location);
             if (draggingImage)
             {

@@ -621,7 +621,7 @@ namespace PreviewControls
 				isSelecting = false;
 				// A drag with zero width or height makes no selection; only the outline is
 				// cleared.
-				if (e.X == selectionStartPoint.X || e.Y == selectionStartPoint.Y)
+				if (selectionRect.Width == 0 || selectionRect.Height == 0)
 				{
 					selectionRect = new Rectangle();
 					Invalidate();
@@ -801,8 +801,12 @@ namespace PreviewControls
 		}
 		#endregion
 
+		/// <summary>
+		/// Like Paste, the event fires only if no selection was live.
+		/// </summary>
 		public void SelectAll()
 		{
+			bool wasActive = selectionActive;
 			// Merge the active selection into the sheet
 			if (selectionActive)
 				image = CaptureSheet(true);
@@ -814,6 +818,10 @@ namespace PreviewControls
 			image = CaptureSheet(false);
 			UpdateSelectionDraggers();
 			Invalidate();
+
+			if (!wasActive)
+				if (SelectionChanged != null)
+					SelectionChanged(this, new SelectionEventArgs(selectionActive));
 		}
 
 		public void Crop()

@@ -347,7 +347,9 @@ namespace PreviewControls
         /// </summary>
         private void toolBar_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
-            ToolStripButton ts = (ToolStripButton) e.ClickedItem;
+            // ItemClicked comes for the separators too, and they click nothing.
+            ToolStripButton ts = e.ClickedItem as ToolStripButton;
+            if (ts == null) return;
             ToolStripMenuItem miSel = ((ToolStripMenuItem)ts.Tag) ;
             miSel.PerformClick();
         }

@@ -73,7 +73,11 @@ public class ImageComposerTests
         {
             Ui.Drag(box, 10, 10, 57, 3);           // red to (52, 0), now on top
             Ui.Drag(box, 50, 50, 13, 51);          // yellow to (8, 46), now on top
-            ((ToolStripMenuItem)Ui.Item(form, "Align images")).PerformClick();
+            foreach (ToolStripSeparator separator in Ui.ToolBar(form).Items.OfType<ToolStripSeparator>())
+                Ui.Click(separator);
+            Assert.True(box.Selected && form.Visible);
+            Ui.At(box.Image, 25, 25, Color.Lime);
+            Ui.Click(Ui.ToolBar(form).Items.Cast<ToolStripItem>().Single(b => b.Text == "Align"));
             Ui.Pump(300);
             Assert.NotEqual(Color.Lime.ToArgb(), ((Bitmap)box.Image).GetPixel(0, 0).ToArgb());
             Ui.Pump(500);
@@ -93,7 +97,7 @@ public class ImageComposerTests
     public void CutCopyPasteRemoveAndCrop()
     {
         ImageComposerBox box;
-        using (Open(out box))
+        using (ImageComposer form = Open(out box))
         {
             Image copy = box.GetSelection(false);
             Assert.Equal(new Size(40, 30), copy.Size);
@@ -102,6 +106,10 @@ public class ImageComposerTests
 
             Image cut = box.GetSelection(true);
             Ui.At(cut, 39, 29, Color.Yellow);
+            Assert.False(box.Selected);
+            Ui.At(box.Image, 70, 60, Color.White);
+
+            Ui.Item(form, "Paste").PerformClick();  // the clipboard holds no image: nothing changes
             Assert.False(box.Selected);
             Ui.At(box.Image, 70, 60, Color.White);
 

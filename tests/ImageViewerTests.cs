@@ -58,6 +58,19 @@ public class ImageViewerTests
             Ui.Click(box, 50, 40);
             Assert.False(box.SelectionActive);
             Assert.All(items, i => Assert.False(i.Enabled));
+
+            Ui.Drag(box, 5, 20, -20, 30);          // from the sheet's left edge outwards: nothing to lift
+            Assert.False(box.SelectionActive);
+
+            box.SelectAll();
+            Assert.All(items, i => Assert.True(i.Enabled));
+            foreach (ToolStripSeparator separator in Ui.ToolBar(form).Items.OfType<ToolStripSeparator>())
+                Ui.Click(separator);
+            Assert.True(box.SelectionActive && form.Visible);
+            Ui.Click(items[names.Length + 2]);       // the toolbar's Remove
+            Assert.False(box.SelectionActive);
+            Assert.All(items, i => Assert.False(i.Enabled));
+            Ui.At(box.Image, 15, 15, Color.White);
         }
     }
 
