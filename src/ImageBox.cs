@@ -126,6 +126,15 @@ namespace PreviewControls
             this.Image = img;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                selectionPen.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// A resize from outside refits the image and lets the zoom follow the new fit.
         /// </summary>

@@ -74,6 +74,7 @@ namespace PreviewControls
 
 		protected override void OnLoad(System.EventArgs e)
 		{
+			base.OnLoad(e);
 			#region Loaded from InitializeComponent()...
 			/// evento cambio selezionatezione
 			icBox.SelectionChanged += new SelectionEventHandler(icBox_SelectionChanged);

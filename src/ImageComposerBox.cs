@@ -507,6 +507,7 @@ namespace PreviewControls
             }
             IntPtr dc = graphics.GetHdc();
             graphics.ReleaseHdc(dc);
+            graphics.Dispose();
 
             return img;
         }
@@ -585,6 +586,7 @@ namespace PreviewControls
             graphics.DrawImage(dataItem.Image, 0, 0, dataItem.DisplayArea.Width, dataItem.DisplayArea.Height);
             IntPtr dc = graphics.GetHdc();
             graphics.ReleaseHdc(dc);
+            graphics.Dispose();
 
             if (cut)
             {

@@ -49,6 +49,8 @@ namespace PreviewControls
 			set
 			{
 				sheetColor = value;
+				if (sheetBrush != null)
+					sheetBrush.Dispose();
 				sheetBrush = new SolidBrush(sheetColor);
 				Invalidate();
 			}
@@ -281,6 +283,11 @@ namespace PreviewControls
 
 				if (changed == true)
 				{
+					// The clip path and the handles follow the grown sheet, as in SetSheetSize.
+					clippingPath.Reset();
+					clippingPath.AddRectangle(sheet);
+					UpdateSheetDraggers();
+
 					bool updated = false;
 					Size updatedSize = ClientSize;
 
@@ -705,6 +712,7 @@ namespace PreviewControls
 
 			IntPtr h = g.GetHdc();
 			g.ReleaseHdc(h);
+			g.Dispose();
 
 			return img;
 		}
@@ -717,6 +725,7 @@ namespace PreviewControls
 
 			IntPtr h = g.GetHdc();
 			g.ReleaseHdc(h);
+			g.Dispose();
 
 			return img;
 		}
@@ -763,6 +772,7 @@ namespace PreviewControls
 
 				IntPtr h = g.GetHdc();
 				g.ReleaseHdc(h);
+				g.Dispose();
 			}
 
 			return img;

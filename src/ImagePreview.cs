@@ -65,7 +65,9 @@ namespace PreviewControls
 	
 		public ImagePreview(List<ImagePreview> list, List<ImagePreview> selList, string imagePath, string dirTmp, int id) : this(list, selList, dirTmp, id)
 		{
-			this.Image = Image.FromFile(imagePath);
+			// The setter keeps a thumbnail and a saved copy, so the loaded file is released at once.
+			using(Image image = Image.FromFile(imagePath))
+				this.Image = image;
 		}
 		
 		// =============
@@ -122,6 +124,10 @@ namespace PreviewControls
 			set
 			{
                 int hashcode;
+
+				// The old thumbnail is released before it is replaced.
+				if (this.thumbnail != null)
+					this.thumbnail.Dispose();
 
 				if (value != null)
 				{
@@ -216,6 +222,7 @@ namespace PreviewControls
 			Pen borderPen = new Pen(borderColor, this.Selected ? 3 : 1);
 			Rectangle borderRect = this.Paint_ChooseBorderRectangle();
 			g.DrawRectangle(borderPen, borderRect);
+			borderPen.Dispose();
 
 			// thumbnail
 			if(this.Thumbnail != null)
@@ -228,6 +235,7 @@ namespace PreviewControls
 				Rectangle rectangle = new Rectangle(this.thumbArea.X, this.thumbArea.Y, this.thumbArea.Width - 1, this.thumbArea.Height - 1);
 				focusedPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 				g.DrawRectangle(focusedPen, rectangle);
+				focusedPen.Dispose();
 			}
 		}
 
@@ -400,6 +408,13 @@ namespace PreviewControls
 
 				System.Console.WriteLine(ex.StackTrace);
 			}
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if(disposing)
+				this.tooltip.Dispose();
+			base.Dispose(disposing);
 		}
 		
 	   

@@ -170,7 +170,9 @@ namespace PreviewControls
             // incolla
             miPaste = new ToolStripMenuItem("Paste", pasteIco);
             miPaste.Click += (new System.EventHandler(miPaste_Click));
-            miPaste.Enabled = ieBox.SelectionActive;
+            // Paste follows the clipboard, not the selection: the Edit menu checks it on opening,
+            // and until then the shortcut works as in the composer.
+            miPaste.Enabled = true;
             miPaste.ShortcutKeys =Keys.Control | Keys.V;
             edit.DropDownItems.Add(miPaste);
 
@@ -276,6 +278,8 @@ namespace PreviewControls
             {
                 document.Print();
             }
+            document.Dispose();
+            pd.Dispose();
         }
 
 

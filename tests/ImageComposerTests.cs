@@ -37,6 +37,14 @@ public class ImageComposerTests
             Ui.At(sheet, 80, 70, Color.White);
             Ui.At(sheet, 19, 31, Color.White);
         }
+
+        using (ImageComposer form = new ImageComposer(new List<Image> { Ui.Image(4, 4, Color.Red) }))
+        {
+            bool loaded = false;
+            form.Load += (s, e) => loaded = true;   // a host's Load handler runs when the form is shown
+            form.Show();
+            Assert.True(loaded);
+        }
     }
 
     [Fact]

@@ -36,6 +36,11 @@ public class ImageViewerTests
             Ui.At(shown, 5 + 60, 5 + 40, Color.Blue);   // corner handle
             Ui.At(shown, 5 + 60, 5 + 20, Color.Blue);   // right handle
             Ui.At(shown, 5 + 30, 5 + 40, Color.Blue);   // bottom handle
+
+            box.Image = Ui.Image(80, 50, Color.Navy);    // a larger image grows the sheet, its clip and handles
+            shown = Ui.Render(box);
+            Ui.At(shown, 84, 54, Color.Navy);
+            Ui.At(shown, 5 + 80, 5 + 50, Color.Blue);
         }
     }
 
@@ -49,6 +54,7 @@ public class ImageViewerTests
             ToolStripItem[] items = names.Select(n => Ui.Item(form, n))
                 .Concat(names.Select(n => Ui.ToolBar(form).Items.Cast<ToolStripItem>().Single(b => b.ToolTipText == n))).ToArray();
             Assert.All(items, i => Assert.False(i.Enabled));
+            Assert.True(Ui.Item(form, "Paste").Enabled);   // Ctrl+V pastes before the Edit menu has opened
 
             Ui.Drag(box, 15, 15, 25, 25);
             Assert.True(box.SelectionActive);
