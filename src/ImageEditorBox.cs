@@ -291,19 +291,18 @@ namespace PreviewControls
 					bool updated = false;
 					Size updatedSize = ClientSize;
 
-					// Despite the names these hold the new total size, sheet plus both borders.
-					int oldImageWidth = sheet.Width + borderSize.Width * 2;
-					int oldImageHeight = sheet.Height + borderSize.Height * 2;
+					int widthNeed = sheet.Width + borderSize.Width * 2;
+					int heightNeed = sheet.Height + borderSize.Height * 2;
 
-					if (oldImageWidth > ClientSize.Width)
+					if (widthNeed > ClientSize.Width)
 					{
-						updatedSize.Width = oldImageWidth;
+						updatedSize.Width = widthNeed;
 						updated = true;
 					}
 
-					if (oldImageHeight > ClientSize.Height)
+					if (heightNeed > ClientSize.Height)
 					{
-						updatedSize.Height = oldImageHeight;
+						updatedSize.Height = heightNeed;
 						updated = true;
 					}
 
@@ -329,18 +328,18 @@ namespace PreviewControls
 			{
 				Size updatedSize = ClientSize;
 
-				int oldImageWidth = size.Width + borderSize.Width * 2;
-				int oldImageHeight = size.Height + borderSize.Height * 2;
+				int widthNeed = size.Width + borderSize.Width * 2;
+				int heightNeed = size.Height + borderSize.Height * 2;
 
-				if (oldImageWidth > ClientSize.Width)
+				if (widthNeed > ClientSize.Width)
 				{
-					updatedSize.Width = oldImageWidth;
+					updatedSize.Width = widthNeed;
 					updated = true;
 				}
 
-				if (oldImageHeight > ClientSize.Height)
+				if (heightNeed > ClientSize.Height)
 				{
-					updatedSize.Height = oldImageHeight;
+					updatedSize.Height = heightNeed;
 					updated = true;
 				}
 
@@ -717,7 +716,7 @@ namespace PreviewControls
 			return img;
 		}
 
-		private Image WhiteSheet()
+		private Image BlankSheet()
 		{
 			Image img = new Bitmap(sheet.Width, sheet.Height);
 			Graphics g = Graphics.FromImage(img);
@@ -839,7 +838,7 @@ namespace PreviewControls
 			if (selectionActive)
 			{
 				// Replace the image with a blank sheet.
-				image = WhiteSheet();
+				image = BlankSheet();
 				Invalidate();
 			}
 		}
