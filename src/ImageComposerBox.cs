@@ -190,9 +190,9 @@ namespace PreviewControls
             {
                 int widthNeed = size.Width + borderSize.Width * 2;
                 int heightNeed = size.Height + borderSize.Height * 2;
-                Size contolSize = new Size(widthNeed, heightNeed);
-                this.ClientSize = contolSize;
-                parent.AutoScrollMinSize = contolSize;
+                Size controlSize = new Size(widthNeed, heightNeed);
+                this.ClientSize = controlSize;
+                parent.AutoScrollMinSize = controlSize;
             }
             this.sheet.Size = size;
             
