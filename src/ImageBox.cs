@@ -169,29 +169,29 @@ namespace PreviewControls
         protected void SetDisplayArea(bool updateZoom)
         {
             float currentWidth = image.Width * zoomRatio;
-            float currentheight = image.Height * zoomRatio;
+            float currentHeight = image.Height * zoomRatio;
 
-            if (currentWidth > ClientSize.Width || currentheight > ClientSize.Height)
+            if (currentWidth > ClientSize.Width || currentHeight > ClientSize.Height)
             {
                 // Whichever side overflows more decides the fit: a wider client fills the height,
                 // a narrower one fills the width.
-                float imgRatio = currentWidth / currentheight;
+                float imgRatio = currentWidth / currentHeight;
 
                 float clientRatio = ClientSize.Width/ (float)ClientSize.Height;
                 if (clientRatio == imgRatio)
                 {
                     currentWidth = this.ClientSize.Width;
-                    currentheight = this.ClientSize.Height;
+                    currentHeight = this.ClientSize.Height;
                 }
                 else if (clientRatio > imgRatio)
                 {
-                    currentheight = this.ClientSize.Height;
-                    currentWidth = currentheight * imgRatio;
+                    currentHeight = this.ClientSize.Height;
+                    currentWidth = currentHeight * imgRatio;
                 }
                 else
                 {
                     currentWidth = this.ClientSize.Width;
-                    currentheight = currentWidth / imgRatio;
+                    currentHeight = currentWidth / imgRatio;
                 }
             }
             float x = this.ClientRectangle.X;
@@ -201,15 +201,15 @@ namespace PreviewControls
             {
                 x += (ClientSize.Width - currentWidth)/2.0f;
             }
-            if (currentheight < ClientSize.Height)
+            if (currentHeight < ClientSize.Height)
             {
-                y += (ClientSize.Height - currentheight) / 2.0f;
+                y += (ClientSize.Height - currentHeight) / 2.0f;
             }
-            this.imageBounds = new RectangleF(x, y, currentWidth, currentheight);
+            this.imageBounds = new RectangleF(x, y, currentWidth, currentHeight);
 
             // When fitting shrank the image below its own size, the zoom is reset to match,
             // truncated to whole percent: 400 px drawn from an 800 px image gives 50.
-            if (currentWidth < (float)image.Width && updateZoom)
+            if (currentWidth < image.Width && updateZoom)
             {
                 zoomPercent = (int)((currentWidth / image.Width) * 100);
                 zoomRatio = this.zoomPercent / 100.0f;
