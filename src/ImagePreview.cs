@@ -123,8 +123,6 @@ namespace PreviewControls
 			}
 			set
 			{
-                int hashcode;
-
 				// The old thumbnail is released before it is replaced.
 				if (this.thumbnail != null)
 					this.thumbnail.Dispose();
@@ -136,15 +134,12 @@ namespace PreviewControls
 					// thumbArea is already 96x96 at (3,3), set by OnResize when the constructor
 					// fixed the size.
 					this.thumbRect = this.GetThumbRect(this.thumbArea);
-					Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-					this.thumbnail = value.GetThumbnailImage((int)this.thumbRect.Width, (int)this.thumbRect.Height, callback, System.IntPtr.Zero);
+					this.thumbnail = value.GetThumbnailImage((int)this.thumbRect.Width, (int)this.thumbRect.Height, new Image.GetThumbnailImageAbort(ThumbnailCallback), System.IntPtr.Zero);
 					this.tooltip.SetToolTip(this, "Size: " + value.Width + " x " + value.Height);
 
-                    DateTime now = DateTime.Now;
-                    hashcode = this.thumbnail.GetHashCode();
                     // The name joins the current time as a file time with the thumbnail's hash
                     // code, and an existing file of that name is kept rather than overwritten.
-                    this.filename = Path.Combine(this.dirTmp, now.ToFileTime() + "-" + hashcode + ".bmp");
+                    this.filename = Path.Combine(this.dirTmp, DateTime.Now.ToFileTime() + "-" + this.thumbnail.GetHashCode() + ".bmp");
 
 				    if(!File.Exists(this.filename)) {
 					    value.Save(this.filename, ImageFormat.MemoryBmp);
@@ -219,7 +214,7 @@ namespace PreviewControls
 
 			// border
 			Color borderColor = this.Paint_ChooseBorderColor();
-			Pen borderPen = new Pen(borderColor, this.Selected ? 3 : 1);
+			Pen borderPen = new Pen(borderColor, this.Selected ? this.selectedBorderWidth : 1);
 			Rectangle borderRect = this.Paint_ChooseBorderRectangle();
 			g.DrawRectangle(borderPen, borderRect);
 			borderPen.Dispose();
@@ -241,7 +236,6 @@ namespace PreviewControls
 
 		private Color Paint_ChooseBorderColor()
 		{
-			Form parentForm = (Form)(this.TopLevelControl);
 			if(this.Selected && this.ActiveForm)
 				return SystemColors.MenuHighlight;
 
@@ -281,8 +275,8 @@ namespace PreviewControls
 			// 27.
 			if (thumbnailWidth > containingRect.Width || thumbnailHeight > containingRect.Height)
 			{
-				aspectRatio = (float)this.imageSize.Width / (float)this.imageSize.Height;
-				containerAspectRatio = (float)containingRect.Width / (float)containingRect.Height;
+				aspectRatio = (float)this.imageSize.Width / this.imageSize.Height;
+				containerAspectRatio = (float)containingRect.Width / containingRect.Height;
 
 				if (containerAspectRatio == aspectRatio)
 				{
@@ -400,8 +394,7 @@ namespace PreviewControls
 			{
 				// A null TopLevelControl casts to null and unhooks the old form. A top-level
 				// control that is not a Form throws and is only logged.
-				Form parent = (Form)(this.TopLevelControl);
-				this.ParentForm = parent;
+				this.ParentForm = (Form)this.TopLevelControl;
 			}
 			catch (InvalidCastException ex)
 			{
