@@ -59,10 +59,7 @@ namespace PreviewControls
 			#endregion
 
 			#region Aggiunta del menu
-
-			#region Aggiunta del menu
 			CreateMenuAndToolBar();
-			#endregion
 
 			#endregion
 
@@ -76,7 +73,7 @@ namespace PreviewControls
 		{
 			base.OnLoad(e);
 			#region Loaded from InitializeComponent()...
-			/// evento cambio selezionatezione
+			/// evento cambio selezione
 			icBox.SelectionChanged += new SelectionEventHandler(icBox_SelectionChanged);
 		
 			#endregion
@@ -113,23 +110,23 @@ namespace PreviewControls
             toolBar.ItemClicked += toolBar_ItemClicked;
 
             #region Definizione menu principale
-            MenuStrip mm = new MenuStrip();
-            mm.BackColor = System.Drawing.Color.FromArgb(213, 231, 253);
+            MenuStrip mainMenu = new MenuStrip();
+            mainMenu.BackColor = System.Drawing.Color.FromArgb(213, 231, 253);
 
             // File
             ToolStripMenuItem fileMi = new ToolStripMenuItem("&File");
-            mm.Items.Add(fileMi);
+            mainMenu.Items.Add(fileMi);
 
             // Edit
             ToolStripMenuItem edit = new ToolStripMenuItem("&Edit");
             edit.DropDownOpening += (new System.EventHandler(edit_DropDownOpening));
-            mm.Items.Add(edit);
+            mainMenu.Items.Add(edit);
 
             // Tools
             ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
-            mm.Items.Add(tools);
+            mainMenu.Items.Add(tools);
 
-            this.Controls.Add(mm);
+            this.Controls.Add(mainMenu);
             #endregion
 
 
@@ -193,8 +190,8 @@ namespace PreviewControls
             #endregion
 
             // attacco il menu principale
-            MainMenuStrip = mm;
-            mm.Dock = DockStyle.Top;
+            MainMenuStrip = mainMenu;
+            mainMenu.Dock = DockStyle.Top;
 
             #region Barra degli strumenti
 
@@ -241,7 +238,7 @@ namespace PreviewControls
 
         private void edit_DropDownOpening(object sender, EventArgs e)
         {
-            miPaste.Enabled = (Clipboard.ContainsImage() ? true : false);
+            miPaste.Enabled = Clipboard.ContainsImage();
         }
 
         // evento clic salva come
@@ -259,28 +256,27 @@ namespace PreviewControls
         // evento clic taglia
         private void miCut_Click(object sender, System.EventArgs e)
         {
-            Image param = icBox.GetSelection(true);
-            if (param != null)
+            Image selection = icBox.GetSelection(true);
+            if (selection != null)
             {	// copia l'immagine tagliata negli appunti
-                Clipboard.SetImage(param);
+                Clipboard.SetImage(selection);
             }
         }
 
         // evento clic copia
         private void miCopy_Click(object sender, System.EventArgs e)
         {
-            Image param = icBox.GetSelection(false);
-            if (param != null)
+            Image selection = icBox.GetSelection(false);
+            if (selection != null)
             {	// copia l'immagine negli appunti
-                Clipboard.SetImage(param);
+                Clipboard.SetImage(selection);
             }
         }
 
         // evento clic incolla
         private void miPaste_Click(object sender, System.EventArgs e)
         {	// copia gli appunti nella casella
-            Image param = Clipboard.GetImage();
-            icBox.Paste(param);
+            icBox.Paste(Clipboard.GetImage());
         }
 
         // evento clic rimuovi immagine
@@ -324,8 +320,7 @@ namespace PreviewControls
 			// ItemClicked comes for the separators too, and they click nothing.
 			ToolStripButton ts = e.ClickedItem as ToolStripButton;
 			if (ts == null) return;
-			ToolStripMenuItem miSel = ((ToolStripMenuItem)ts.Tag) ;
-			miSel.PerformClick();
+			((ToolStripMenuItem)ts.Tag).PerformClick();
 		}
 
 		// --------------------------------------------------------------------

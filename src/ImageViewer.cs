@@ -55,17 +55,14 @@ namespace PreviewControls
 			ieBox = new ImageEditorBox(img, mainPanel);
 			
 			
-			/// evento cambio selezionatezione
+			/// evento cambio selezione
 			ieBox.SelectionChanged += new SelectionEventHandler(ieBox_SelectionChanged);
 			
 			ieBox.Dock = DockStyle.Fill;
 			#endregion
 
 			#region Aggiunta del menu
-
-			#region Aggiunta del menu
 			CreateMenuAndToolBar();
-			#endregion
 
 			#endregion
 
@@ -107,23 +104,23 @@ namespace PreviewControls
             toolBar.ItemClicked += toolBar_ItemClicked;
 
             #region Definizione menu principale
-            MenuStrip mm = new MenuStrip();
-            mm.BackColor = System.Drawing.Color.FromArgb(213, 231, 253);
+            MenuStrip mainMenu = new MenuStrip();
+            mainMenu.BackColor = System.Drawing.Color.FromArgb(213, 231, 253);
 
             // File
             ToolStripMenuItem fileMi = new ToolStripMenuItem("&File");
-            mm.Items.Add(fileMi);
+            mainMenu.Items.Add(fileMi);
 
             // Edit
             ToolStripMenuItem edit = new ToolStripMenuItem("&Edit");
             edit.DropDownOpening += (new System.EventHandler(edit_DropDownOpening));
-            mm.Items.Add(edit);
+            mainMenu.Items.Add(edit);
 
             // Tools
             ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
-            mm.Items.Add(tools);
+            mainMenu.Items.Add(tools);
 
-            this.Controls.Add(mm);
+            this.Controls.Add(mainMenu);
             #endregion
 
 
@@ -196,8 +193,8 @@ namespace PreviewControls
             #endregion
 
             // attacco il menu principale
-            MainMenuStrip = mm;
-            mm.Dock = DockStyle.Top;
+            MainMenuStrip = mainMenu;
+            mainMenu.Dock = DockStyle.Top;
 
             #region Barra degli strumenti
 
@@ -273,8 +270,7 @@ namespace PreviewControls
             System.Drawing.Printing.PrintDocument document = new System.Drawing.Printing.PrintDocument();
             document.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(document_PrintPage);
             pd.Document = document;
-            DialogResult res = pd.ShowDialog(this);
-            if (res == DialogResult.OK)
+            if (pd.ShowDialog(this) == DialogResult.OK)
             {
                 document.Print();
             }
@@ -285,8 +281,7 @@ namespace PreviewControls
 
         private void document_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
-            Graphics g = e.Graphics;
-            g.DrawImage(ieBox.Image, e.MarginBounds.Location);
+            e.Graphics.DrawImage(ieBox.Image, e.MarginBounds.Location);
         }
 
 
@@ -300,10 +295,10 @@ namespace PreviewControls
         private void miCut_Click(object sender, System.EventArgs e)
         {
             // recupera la selezione dell'utente
-            Image param = ieBox.GetSelection(true);
-            if (param != null)
+            Image selection = ieBox.GetSelection(true);
+            if (selection != null)
             {   // copia l'immagine tagliata negli appunti
-                Clipboard.SetImage(param);
+                Clipboard.SetImage(selection);
             }
         }
 
@@ -311,20 +306,20 @@ namespace PreviewControls
         private void miCopy_Click(object sender, System.EventArgs e)
         {
             // recupera la selezione dell'utente
-            Image param = ieBox.GetSelection(false);
-            if (param != null)
+            Image selection = ieBox.GetSelection(false);
+            if (selection != null)
             {   // copia l'immagine negli appunti
-                Clipboard.SetImage(param);
+                Clipboard.SetImage(selection);
             }
         }
 
         // evento clic incolla
         private void miPaste_Click(object sender, System.EventArgs e)
-        {   // recupera l'immagine negli appunt
-            Image param = Clipboard.GetImage();
-            if (param != null)
+        {   // recupera l'immagine negli appunti
+            Image clipboardImage = Clipboard.GetImage();
+            if (clipboardImage != null)
             {
-                ieBox.Paste(param);
+                ieBox.Paste(clipboardImage);
             }
         }
 
@@ -354,8 +349,7 @@ namespace PreviewControls
             // ItemClicked comes for the separators too, and they click nothing.
             ToolStripButton ts = e.ClickedItem as ToolStripButton;
             if (ts == null) return;
-            ToolStripMenuItem miSel = ((ToolStripMenuItem)ts.Tag) ;
-            miSel.PerformClick();
+            ((ToolStripMenuItem)ts.Tag).PerformClick();
         }
 
 		// --------------------------------------------------------------------
